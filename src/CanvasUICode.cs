@@ -1038,7 +1038,7 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             {
                 if (!this.pnlBurger.Equals(eventData.pointerPressRaycast.gameObject))
                 {
-                    this.pnlBurger.SetActive(false);
+                    OnClickBurgerButton();
                 }
             }
             else

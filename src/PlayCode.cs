@@ -467,7 +467,7 @@ public class PlayCode : MonoBehaviour
       //Level 30
       new Level() {
       levelAngle = 45,
-      EllipseCount = 3,
+      EllipseCount = 2,
       TriangleCount = 3,
       SquareCount=3,
       waitSecond=3},
@@ -880,7 +880,7 @@ public class PlayCode : MonoBehaviour
       if (dTrue < R)
       {
         firedUnit.gameObject.transform.Translate(
-          -firedUnit.gameObject.transform.up * 32 * Time.fixedDeltaTime, Space.Self);
+          -firedUnit.gameObject.transform.up * 32 * Time.fixedDeltaTime, Space.World);
 
         firedUnit.gameObject.transform.localScale = new Vector3(dTrue / R, dTrue / R, dTrue / R);
         SpriteRenderer renderer = firedUnit.gameObject.GetComponent<SpriteRenderer>();
