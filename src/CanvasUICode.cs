@@ -546,6 +546,8 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             UpdateGameDataUI();
         }
 
+        this.pnlOutOfLives.SetActive(false);
+        this.pnlGame.SetActive(true);
         playCode.gameObject.SetActive(true);
     }
 
@@ -590,8 +592,6 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         {
             this.gameData.coinCount -= coin;
             this.gameData.clueCount += clue;
-            this.gameData.isRemoveAds = true;
-            this.googleMobileAdsScript.SetRemoveAds();
         }
         UpdateGameDataUI();
         Save(this.gameData);
@@ -1244,7 +1244,8 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             }
             catch
             {
-
+                file.Close();
+                System.IO.File.Move(Application.persistentDataPath + "/mm.dat", Application.persistentDataPath + "/mm.dat.bak", true);
             }
             file.Close();
         }

@@ -880,7 +880,7 @@ public class PlayCode : MonoBehaviour
       if (dTrue < R)
       {
         firedUnit.gameObject.transform.Translate(
-          -firedUnit.gameObject.transform.up * 32 * Time.fixedDeltaTime, Space.World);
+          -firedUnit.gameObject.transform.up * 32 * Time.deltaTime, Space.World);
 
         firedUnit.gameObject.transform.localScale = new Vector3(dTrue / R, dTrue / R, dTrue / R);
         SpriteRenderer renderer = firedUnit.gameObject.GetComponent<SpriteRenderer>();

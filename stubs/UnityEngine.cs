@@ -225,7 +225,8 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float fixedDeltaTime => 0.02f;
+        /// <summary>The seconds since the last frame: the start sets it as it runs each frame.</summary>
+        public static float deltaTime;
     }
 
     public enum KeyCode

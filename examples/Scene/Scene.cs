@@ -40,6 +40,8 @@ public class Scene
 
     private readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
+    private DateTime lastFrame = DateTime.Now;
+
     public Scene(string saveFolder)
     {
         Application.persistentDataPath = saveFolder;
@@ -131,6 +133,9 @@ public class Scene
     /// <summary>One frame: Start once for each newly active script, then Update, as Unity runs them.</summary>
     public void Frame()
     {
+        // As Unity: the time since the last frame, at most its maximumDeltaTime of a third of a second.
+        Time.deltaTime = (float)Math.Min((DateTime.Now - this.lastFrame).TotalSeconds, 1 / 3.0);
+        this.lastFrame = DateTime.Now;
         var behaviours = GameObject.all.Where(o => o.activeSelf).SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList();
         foreach (var behaviour in behaviours.Where(b => this.started.Add(b)))
         {

@@ -109,6 +109,8 @@ public class JobTests
         Assert.False(game["btWatchVideoOutOfLives"].GetComponent<Button>().interactable);
         Assert.Equal(7, game.Saved().maxLevel);
         Assert.True(game.Shown("playCode"));
+        Assert.True(game.Shown("pnlGame"));
+        Assert.False(game.Shown("pnlOutOfLives"));
     }
 
     [Fact]
@@ -271,6 +273,10 @@ public class JobTests
         game.scene.Click("btGiftSettingsPowerUp");
         var saved = game.Saved();
         Assert.Equal(new[] { 0, 105, 105 }, new[] { saved.coinCount, saved.liveCount, saved.clueCount });
+
+        // Clues bought with coins leave the paid remove-ads alone.
+        Assert.False(saved.isRemoveAds);
+        Assert.DoesNotContain("ad: banner gone", game.output.ToString());
     }
 
     [Fact]
