@@ -134,8 +134,9 @@ public class Scene
     public void Frame()
     {
         // As Unity: the time since the last frame, at most its maximumDeltaTime of a third of a second.
-        Time.deltaTime = (float)Math.Min((DateTime.Now - this.lastFrame).TotalSeconds, 1 / 3.0);
-        this.lastFrame = DateTime.Now;
+        var now = DateTime.Now;
+        Time.deltaTime = (float)Math.Min((now - this.lastFrame).TotalSeconds, 1 / 3.0);
+        this.lastFrame = now;
         var behaviours = GameObject.all.Where(o => o.activeSelf).SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList();
         foreach (var behaviour in behaviours.Where(b => this.started.Add(b)))
         {
