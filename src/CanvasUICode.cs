@@ -381,35 +381,35 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
             this.btRemoveAdsShop.onClick.AddListener(() =>
             {
-                OnClickPurhasche("removeads_0.99");
+                OnClickPurchase("removeads_0.99");
             });
             this.btGiftSettingsShop.onClick.AddListener(() =>
             {
-                OnClickPurhasche("combooption_9.99");
+                OnClickPurchase("combooption_9.99");
             });
             this.btClueShop1.onClick.AddListener(() =>
             {
-                OnClickPurhasche("20coins_0.99");
+                OnClickPurchase("20coins_0.99");
             });
             this.btClueShop2.onClick.AddListener(() =>
             {
-                OnClickPurhasche("50coins_1.99");
+                OnClickPurchase("50coins_1.99");
             });
             this.btClueShop3.onClick.AddListener(() =>
             {
-                OnClickPurhasche("125coins_4.99");
+                OnClickPurchase("125coins_4.99");
             });
             this.btClueShop4.onClick.AddListener(() =>
             {
-                OnClickPurhasche("300coins_9.99");
+                OnClickPurchase("300coins_9.99");
             });
             this.btClueShop5.onClick.AddListener(() =>
             {
-                OnClickPurhasche("600coins_14.99");
+                OnClickPurchase("600coins_14.99");
             });
             this.btClueShop6.onClick.AddListener(() =>
             {
-                OnClickPurhasche("1000coins_19.99");
+                OnClickPurchase("1000coins_19.99");
             });
             this.btGiftSettingsPowerUp.onClick.AddListener(OnClickGift300Coin);
             googleMobileAdsScript.OnRewardedVideo += GoogleMobileAdsScript_OnRewardedVideo;
@@ -557,7 +557,7 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         googleMobileAdsScript.RequestRewardedVideo();
     }
 
-    private void OnClickPurhasche(string productId)
+    private void OnClickPurchase(string productId)
     {
         this.iapManager.BuyProductId(productId);
     }
@@ -656,9 +656,9 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         this.lblCoinShop.text = this.gameData.coinCount + string.Empty;
     }
 
-    private void IapManager_OnPurchaseFailedIAP(object sender, UnityEngine.Purchasing.Product i, UnityEngine.Purchasing.PurchaseFailureReason p)
+    private void IapManager_OnPurchaseFailedIAP(object sender, UnityEngine.Purchasing.Product product, UnityEngine.Purchasing.PurchaseFailureReason reason)
     {
-        this.lblError.text += p.ToString();
+        this.lblError.text += reason.ToString();
     }
 
     private void IapManager_OnInitializeFailedIAP(object sender, UnityEngine.Purchasing.InitializationFailureReason error)
@@ -677,18 +677,16 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
     private void IapManager_OnInitializedIAP(object sender, UnityEngine.Purchasing.IStoreController controller)
     {
-        var productsInfo = controller.products.all;
-
         bool isRemoveAdsAlready = false;
-        foreach (var productInfo in productsInfo)
+        foreach (var product in controller.products.all)
         {
-            if (productInfo.definition.id == "removeads_0.99")
+            if (product.definition.id == "removeads_0.99")
             {
-                isRemoveAdsAlready |= productInfo.hasReceipt;
+                isRemoveAdsAlready |= product.hasReceipt;
             }
-            else if (productInfo.definition.id == "combooption_9.99")
+            else if (product.definition.id == "combooption_9.99")
             {
-                isRemoveAdsAlready |= productInfo.hasReceipt;
+                isRemoveAdsAlready |= product.hasReceipt;
             }
         }
         if (isRemoveAdsAlready)
@@ -789,25 +787,25 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
         for (int i = (pageIndex * 8); i < (pageIndex * 8) + 8; i++)
         {
-            var btLevels = listLevelsScreenButton[i % 8];
-            var txtLevels = listLevelsScreenText[i % 8];
+            var btLevelsScreen = listLevelsScreenButton[i % 8];
+            var txtLevelsScreen = listLevelsScreenText[i % 8];
             if (i >= playCode.LevelCount)
             {
-                btLevels.image.sprite = spriteCommingSoonLevelsScreen;
-                btLevels.GetComponentInChildren<Text>().text = string.Empty;
+                btLevelsScreen.image.sprite = spriteCommingSoonLevelsScreen;
+                btLevelsScreen.GetComponentInChildren<Text>().text = string.Empty;
             }
             else if (this.gameData.maxLevel <= i)
             {
-                btLevels.image.sprite = spriteLockLevelsScreen;
-                btLevels.GetComponentInChildren<Text>().text = string.Empty;
+                btLevelsScreen.image.sprite = spriteLockLevelsScreen;
+                btLevelsScreen.GetComponentInChildren<Text>().text = string.Empty;
             }
             else
             {
-                btLevels.image.sprite = spriteNonLevelsScreen;
-                btLevels.GetComponentInChildren<Text>().text = (i + 1) + string.Empty;
+                btLevelsScreen.image.sprite = spriteNonLevelsScreen;
+                btLevelsScreen.GetComponentInChildren<Text>().text = (i + 1) + string.Empty;
                 if (this.gameData.dictionary.ContainsKey(i))
                 {
-                    txtLevels.text = string.Format("{0:D2}:{1:D2}", this.gameData.dictionary[i] / 60, (this.gameData.dictionary[i] % 60));
+                    txtLevelsScreen.text = string.Format("{0:D2}:{1:D2}", this.gameData.dictionary[i] / 60, (this.gameData.dictionary[i] % 60));
                 }
             }
         }
@@ -886,16 +884,14 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     {
         if (this.gameData.isWinGift)
         {
-            var g = this.pnlGift.GetComponent<GiftPanelCode>();
-            g.SetAlpha(0);
+            this.pnlGift.GetComponent<GiftPanelCode>().SetAlpha(0);
             this.pnlGift.SetActive(true);
         }
     }
 
     private void OnClickRateUs()
     {
-        var g = this.pnlRateUs.GetComponent<GiftPanelCode>();
-        g.SetAlpha(0);
+        this.pnlRateUs.GetComponent<GiftPanelCode>().SetAlpha(0);
         this.pnlRateUs.SetActive(true);
     }
 
@@ -1266,9 +1262,9 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         try
         {
             bool fail = false;
-            AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaObject packageManager = ca.Call<AndroidJavaObject>("getPackageManager");
+            AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaObject packageManager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
             AndroidJavaObject launchIntent = null;
             try
             {
@@ -1285,11 +1281,11 @@ public class CanvasUICode : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             }
             else
             {
-                ca.Call("startActivity", launchIntent);
+                currentActivity.Call("startActivity", launchIntent);
             }
 
-            up.Dispose();
-            ca.Dispose();
+            unityPlayer.Dispose();
+            currentActivity.Dispose();
             packageManager.Dispose();
             launchIntent.Dispose();
         }
