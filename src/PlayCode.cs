@@ -92,7 +92,7 @@ public class PlayCode : MonoBehaviour
   }
 
   /// <summary>
-  /// Traget Angle 
+  /// Target Angle 
   /// 60,45,36
   /// </summary>
   public class Level
@@ -107,6 +107,9 @@ public class PlayCode : MonoBehaviour
       }
     }
 
+    // Each spot count that is above zero also bumps SelectCount once, so SelectCount is the
+    // number of distinct shape kinds in the level, from 1 to 4. Setting the same count twice,
+    // even to a new value, counts that kind twice. A zero or negative count adds nothing.
     public int EllipseCount
     {
       set
@@ -1051,20 +1054,20 @@ public class PlayCode : MonoBehaviour
     listFirstUnit.Clear();
 
     //Destroy fired game object
-    foreach (var gameObject in listFiredGameUnit)
-      Destroy(gameObject.gameObject);
+    foreach (var firedUnit in listFiredGameUnit)
+      Destroy(firedUnit.gameObject);
 
     listFiredGameUnit.Clear();
 
     //Destroy fired game object
-    foreach (var gameObject in listFiredGameUnit)
-      Destroy(gameObject.gameObject);
+    foreach (var firedUnit in listFiredGameUnit)
+      Destroy(firedUnit.gameObject);
 
     listFiredGameUnit.Clear();
 
     //Destroy OK fired game object
-    foreach (var gameObject in removeFiredGameUnitForOk)
-      Destroy(gameObject.gameObject);
+    foreach (var firedUnit in removeFiredGameUnitForOk)
+      Destroy(firedUnit.gameObject);
 
     removeFiredGameUnitForOk.Clear();
 
@@ -1287,9 +1290,6 @@ public class PlayCode : MonoBehaviour
     switch (unitType)
     {
       case EUnitType.Ellipse:
-        // Each spot count that is above zero also bumps SelectCount once, so SelectCount is the
-        // number of distinct shape kinds in the level, from 1 to 4. Setting the same count twice,
-        // even to a new value, counts that kind twice. A zero or negative count adds nothing.
         return Instantiate(gameEllipse);
       case EUnitType.Triangle:
         return Instantiate(gameTriangle);
